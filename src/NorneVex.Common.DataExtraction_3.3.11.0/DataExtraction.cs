@@ -6,11 +6,8 @@ using System.Xml;
 using Ionic.Zip;
 using NorneVex.Common.ExperimentV5.Experiment.Data;
 using System.Xml.Linq;
-using NorneVex.Common.DataExtraction.OpticsInfos;
 using NorneVex.Common.ExperimentV5;
 using NorneVex.Common.ExperimentV5.Experiment;
-using NorneVex.Common.ExperimentV5.Experiment.Logic;
-using NorneVex.Common.ExperimentV5.Experiment.Logic.Configuration;
 using System.Globalization;
 using System.Diagnostics.Contracts;
 using System.Diagnostics;
@@ -112,7 +109,7 @@ namespace NorneVex.Common.DataExtraction
 
 
 
-        private ScanInfo ScanInfoFromRawScanInformation(CScanInformation originalInfo)
+        internal static ScanInfo ScanInfoFromRawScanInformation(CScanInformation originalInfo)
         {
             if (originalInfo == null)
                 return null;
@@ -479,7 +476,7 @@ namespace NorneVex.Common.DataExtraction
                     object deserializedObject = serializer.Deserialize(dataRouteNode.CreateReader());
                     DataRoute dataRoute = deserializedObject as DataRoute;
 
-                    if (dataRoute.RouteType == ExperimentV5.Experiment.Data.RouteType.final || dataRoutes.Count() == 1)
+                    if (dataRoute.RouteType == RouteType.final || dataRoutes.Count() == 1)
                     {
                         finalRouteElement = dataRouteNode;
                         finalRoute = dataRoute;
@@ -583,7 +580,7 @@ namespace NorneVex.Common.DataExtraction
                         ax.Name = scanAxis.AxisName;
                         ax.XValues = new List<double>();
                         int points = Convert.ToInt32((scanAxis.Stop-scanAxis.Start)/scanAxis.Increment);
-                        for (int j = 0; j < points; j++)
+                        for (int j = 0; j <= points; j++)
                         {
                             ax.XValues.Add((scanAxis.Stop * Convert.ToSingle(j) + scanAxis.Start * Convert.ToSingle(points - j)) / Convert.ToSingle(points));
                         }
@@ -912,7 +909,7 @@ namespace NorneVex.Common.DataExtraction
             XElement mediumNode = MeasurementNode.XmlNode.Name == "MeasurementContainer" ? MeasurementNode.XmlNode : null;
             if (mediumNode != null)
             {
-                mediumNode.Elements("KeyValueData").Elements("XmlFieldConnections").Elements("FieldRestrictionConnection");
+                return mediumNode.Elements("KeyValueData").Elements("XmlFieldConnections").Elements("FieldRestrictionConnection").Where(c => (string)c.Attribute("FieldName") == paramName).Select(c => (string)c.Attribute("Value")).FirstOrDefault();
             }
 
             return null;

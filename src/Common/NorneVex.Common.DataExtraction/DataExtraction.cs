@@ -6,7 +6,7 @@ using Ionic.Zip;
 
 namespace NorneVex.Common.DataExtraction
 {
-    class StringExt
+    static class StringExt
     {
         /// <summary>
         /// Codes a StringToEncode into a byte array.
@@ -15,7 +15,7 @@ namespace NorneVex.Common.DataExtraction
         /// </summary>
         /// <param name="StringToEncode">String to encode into </param>
         /// <param name="DestEncoding">Encoding format as an instance of Encoding</param>
-        public static Byte[] StrToByteArray(string StringToEncode, Encoding DestEncoding)
+        public static Byte[] StrToByteArray(this string StringToEncode, Encoding DestEncoding)
         {
             if (StringToEncode == null)
                 return null;
@@ -94,7 +94,7 @@ namespace NorneVex.Common.DataExtraction
         /// Converts utf8 Byte array to a string - useful for 
         /// turning MemoryStream.ToArray() result into a string!
         /// </summary>
-        public static String ByteArrayToUTF8Str(byte[] data)
+        public static String ByteArrayToUTF8Str(this byte[] data)
         {
             if (data != null)
                 return ByteArrayToString(data, new System.Text.UTF8Encoding() );

@@ -488,6 +488,12 @@ namespace NorneVex.Common.DataExtraction
         /// </summary>
         public void Pack()
         {
+            // avoid repetitive packing
+            if (this.isInCompressedState)
+            {
+                return;
+            }
+
             // Get the serialized object node
             var serializedObjectNode = SerializedObjectNode;
             if (serializedObjectNode == null)

@@ -1,4 +1,5 @@
 using System;
+using NorneVex.Common.ExperimentV5.Experiment.ScanTypes;
 
 namespace NorneVex.Common.DataExtraction
 {
