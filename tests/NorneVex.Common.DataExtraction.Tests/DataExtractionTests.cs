@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -44,7 +45,7 @@ namespace NorneVex.Common.DataExtraction.Tests
             return extraction.RetrieveScanInformation().Single().ScanInfos.Single();
         }
 
-        private static double[] Rounded(System.Collections.Generic.IEnumerable<double> values)
+        private static double[] Rounded(IEnumerable<double> values)
         {
             return values.Select(v => Math.Round(v, 9)).ToArray();
         }
