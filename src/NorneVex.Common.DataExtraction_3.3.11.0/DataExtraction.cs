@@ -582,7 +582,7 @@ namespace NorneVex.Common.DataExtraction
                         int points = Convert.ToInt32((scanAxis.Stop-scanAxis.Start)/scanAxis.Increment);
                         for (int j = 0; j <= points; j++)
                         {
-                            ax.XValues.Add((scanAxis.Stop * Convert.ToSingle(j) + scanAxis.Start * Convert.ToSingle(points - j)) / Convert.ToSingle(points));
+                            ax.XValues.Add(points == 0 ? scanAxis.Start : (scanAxis.Stop * Convert.ToSingle(j) + scanAxis.Start * Convert.ToSingle(points - j)) / Convert.ToSingle(points));
                         }
                         xAxisInfos.Add(ax);
                     }
@@ -819,6 +819,7 @@ namespace NorneVex.Common.DataExtraction
             var dataContainers = fileManager.GetContainersFromType("NorneVex.Common.ExperimentV5.Experiment.Data.DataContainer");
             if (dataContainers.Count() > 0)
             {
+                dataContainers.First().Unpack();
                 return dataContainers.First().XmlNode.ToString();
             }
             return null;
@@ -847,6 +848,9 @@ namespace NorneVex.Common.DataExtraction
             IExperimentFileNode measureContainer = MeasurementNode;
             if (measureContainer == null)
                 return false;
+            XElement mediumNode = measureContainer.XmlNode.Name == "MeasurementContainer" ? measureContainer.XmlNode : measureContainer.XmlNode.Elements("MeasurementContainer").FirstOrDefault();
+            if (mediumNode != null)
+                return mediumNode.Elements("Description").Elements("SampleInfo").Elements(paramName).Any();
             return measureContainer.XmlNode.Elements("SerializedObject").Elements("MeasurementContainer").Elements("Description").Elements("SampleInfo").Elements(paramName).Any();
         }
 
@@ -897,7 +901,7 @@ namespace NorneVex.Common.DataExtraction
             IExperimentFileNode measureContainer = MeasurementNode;
             if (measureContainer == null)
                 return false;
-            return measureContainer.XmlNode.Elements("SerializedObject").Elements("MeasurementContainer").Elements("Description").Elements("SampleInfo").Elements(paramName).Any();
+            return GetMeasurementDescriptionParam(paramName) != null;
         }
 
         public string GetMeasurementDescriptionParam(string paramName)

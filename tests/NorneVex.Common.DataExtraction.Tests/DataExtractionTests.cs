@@ -158,7 +158,8 @@ namespace NorneVex.Common.DataExtraction.Tests
         {
             string path = Experiment(Container("Data.DataContainer", "<DataContainer><RawData><DataRoutes><DataRoute>"
                 + "<ScanInformation VisibleName=\"TwoTheta\"><ScanAxes><ScanAxisInfo AxisName=\"TwoTheta\">"
-                + "<Start>30</Start><Stop>30.04</Stop><Increment>0.02</Increment></ScanAxisInfo></ScanAxes></ScanInformation>"
+                + "<Start>30</Start><Stop>30.04</Stop><Increment>0.02</Increment></ScanAxisInfo><ScanAxisInfo AxisName=\"Theta\">"
+                + "<Start>15</Start><Stop>15</Stop><Increment>0.01</Increment></ScanAxisInfo></ScanAxes></ScanInformation>"
                 + "<DataViews><RawDataView xsi:type=\"RecordedRawDataView\" Start=\"0\" Length=\"1\"><Recording Category=\"Count\" LogicName=\"Counter\" /></RawDataView></DataViews>"
                 + "<Datum>5</Datum><Datum>6</Datum><Datum>7</Datum></DataRoute></DataRoutes></RawData></DataContainer>"));
 
@@ -166,6 +167,8 @@ namespace NorneVex.Common.DataExtraction.Tests
 
             Assert.Equal(new double[] { 5, 6, 7 }, scan.Values);
             Assert.Equal(new[] { 30, 30.02, 30.04 }, Rounded(scan.XAxisInfo.Single(ax => ax.Name == "TwoTheta").XValues));
+            // an axis that stays in place is at its start
+            Assert.Equal(new double[] { 15 }, scan.XAxisInfo.Single(ax => ax.Name == "Theta").XValues);
             Assert.Null(scan.TimeValues);
         }
 
@@ -181,6 +184,10 @@ namespace NorneVex.Common.DataExtraction.Tests
             string packed = Path.GetTempFileName();
             manager.Save(packed);
             Assert.Empty(XElement.Load(packed).Element("Containers").Element("SerializedObject").Elements());
+            using (Stream stream = File.OpenRead(packed))
+            {
+                Assert.Contains("<DataContainer>", DataExtraction.LoadAsStringFromStream(stream));
+            }
 
             DataExtraction extraction = DataExtraction.ExtractDataFromFile(packed);
             Assert.Equal(new double[] { 120, 135, 150 }, SingleScan(extraction).Values);
@@ -202,7 +209,9 @@ namespace NorneVex.Common.DataExtraction.Tests
             Assert.True(extraction.HasSampleInfoParam("Material"));
             Assert.Equal("SiO2", extraction.GetSampleInfoParam("Material"));
             Assert.False(extraction.HasSampleInfoParam("Operator"));
-            Assert.Equal("Quartz standard", DataExtraction.ExtractDataFromFile(Sample(Zipped)).SampleName);
+            DataExtraction zipped = DataExtraction.ExtractDataFromFile(Sample(Zipped));
+            Assert.True(zipped.CanGetSampleName);
+            Assert.Equal("Quartz standard", zipped.SampleName);
         }
 
         [Fact]
@@ -210,6 +219,7 @@ namespace NorneVex.Common.DataExtraction.Tests
         {
             DataExtraction extraction = DataExtraction.ExtractDataFromFile(Sample(Zipped));
 
+            Assert.True(extraction.CanGetSampleComment);
             Assert.Equal("Quartz powder, back-loaded holder", extraction.SampleComment);
             Assert.Null(extraction.GetMeasurementDescriptionParam("Unknown"));
         }
