@@ -1,8 +1,6 @@
 namespace NorneVex.Common.DataExtraction
 {
   using System.Collections.Generic;
-  using System.IO.Compression;
-  using System.Linq.Expressions;
   using System.Xml.Linq;
 
   /// <summary>Detector Info infos.</summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using System.IO;
-using System.Xml.XPath;
 using System.Diagnostics;
 using Ionic.Zip;
 

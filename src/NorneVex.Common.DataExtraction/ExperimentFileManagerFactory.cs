@@ -1,9 +1,5 @@
 namespace NorneVex.Common.DataExtraction
 {
-  using System.Linq;
-  using System.IO.Compression;
-  using System.Linq.Expressions;
-
   /// <summary>
   /// Creares a exchange experiment file manager.
   /// </summary>

@@ -5,9 +5,6 @@ namespace NorneVex.Common.DataExtraction
     using System.Linq;
     using System.Xml.Linq;
     using System.Xml;
-    using System.CodeDom.Compiler;
-    using Microsoft.CSharp;
-    using System.CodeDom;
     using System.Xml.Serialization;
 
     /// <summary>

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Xml;
 using System.Xml.Linq;
-using System.IO.Compression;
 
 namespace NorneVex.Common.DataExtraction
 {

@@ -1,7 +1,5 @@
 namespace NorneVex.Common.DataExtraction
 {
-  using System.IO.Compression;
-  using System.Linq.Expressions;
   using System.Xml.Linq;
 
   /// <summary>InfoDataReader for Info Data, which contain MountedOptics.</summary>

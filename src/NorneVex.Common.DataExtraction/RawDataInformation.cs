@@ -2,9 +2,6 @@ namespace NorneVex.Common.DataExtraction
 {
   using System;
   using System.Collections.Generic;
-  using System.IO;
-  using System.IO.Compression;
-  using System.Linq.Expressions;
 
   /// <summary>
   /// Gathered Info about RawData.

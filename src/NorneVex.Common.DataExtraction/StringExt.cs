@@ -1,8 +1,5 @@
 using System;
-using System.IO;
-using System.Linq;
 using System.Text;
-using Ionic.Zip;
 
 namespace NorneVex.Common.DataExtraction
 {

@@ -1,8 +1,5 @@
 namespace NorneVex.Common.DataExtraction
 {
-  using System.IO.Compression;
-  using System.Linq.Expressions;
-
   /// <summary>
   /// TrackInfo informations.
   /// </summary>

@@ -1,8 +1,6 @@
 namespace NorneVex.Common.DataExtraction
 {
   using System.Collections.Generic;
-  using System.IO.Compression;
-  using System.Linq.Expressions;
 
   /// <summary>implementig XAxisInformation.</summary>
   public class XAxisInformation
