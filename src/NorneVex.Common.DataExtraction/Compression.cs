@@ -2,15 +2,11 @@ using System.Text;
 using System.IO.Compression;
 using System.IO;
 using System;
-using System.Security.Cryptography;
 
 namespace NorneVex.Common.DataExtraction
 {
     internal static class Compression
     {
-
-        private static readonly SHA1 sha = new SHA1CryptoServiceProvider();
-
         public static byte[] CompressMemory(byte[] bytes)
         {
             var stream = new MemoryStream();
@@ -32,7 +28,6 @@ namespace NorneVex.Common.DataExtraction
             var cBytes = stream.ToArray();
             stream.Close();
             stream.Dispose();
-            stream = null;
 
 
             return cBytes;
@@ -74,18 +69,14 @@ namespace NorneVex.Common.DataExtraction
 
         public static byte[] DecompressFromBase64(string base64string)
         {
-            var length = base64string.Length;
             var bytes = Convert.FromBase64String(base64string);
-            var decomp = DeCompressMemory(bytes);
-            return decomp;
+            return DeCompressMemory(bytes);
 
         }
 
         public static string DecompressStringFromBase64(string base64string)
         {
-            var decomp = DecompressFromBase64(base64string);
-            var str = decomp.ByteArrayToUTF8Str();
-            return str;
+            return DecompressFromBase64(base64string).ByteArrayToUTF8Str();
         }
 
         public static string CompressStringToBase64(string s)

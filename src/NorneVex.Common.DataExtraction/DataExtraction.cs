@@ -32,14 +32,12 @@ namespace NorneVex.Common.DataExtraction
 
         private List<float> RetrieveFloatsFromDatum(IRawData rawData, int start, int length)
         {
-            NumberFormatInfo format = new NumberFormatInfo();
             if (rawData.SplitDatum == null)
             {
                 rawData.SplitDatum = ResolvedResults.CreateSingle();
                 rawData.SplitDatum.Import(rawData.Datum);
             }
-            List<float> result = rawData.SplitDatum.ExtractAsSingles(start, length);
-            return result;
+            return rawData.SplitDatum.ExtractAsSingles(start, length);
         }
 
 
@@ -47,20 +45,17 @@ namespace NorneVex.Common.DataExtraction
 
         private List<double> RetrieveDoublesFromDatum(IRawData rawData, int start, int length)
         {
-            NumberFormatInfo format = new NumberFormatInfo();
             if (rawData.SplitDatum == null)
             {
                 rawData.SplitDatum = ResolvedResults.CreateDouble();
                 rawData.SplitDatum.Import(rawData.Datum);
             }
-            List<double> result = rawData.SplitDatum.ExtractAsDoubles(start, length);
-            return result;
+            return rawData.SplitDatum.ExtractAsDoubles(start, length);
         }
 
         private void ApplyRawDataToScanInfo(IRawData rawData, ScanInfo info, int start, int length) 
         { 
-            List<double> valuesList = RetrieveDoublesFromDatum(rawData, start, length);
-            info.Values = valuesList;
+            info.Values = RetrieveDoublesFromDatum(rawData, start, length);
         }
 
         private ScanInfo ScanInfoFromRawData(IRawData rawData, int start, int length)
@@ -468,8 +463,7 @@ namespace NorneVex.Common.DataExtraction
                 foreach (var dataRouteNode in dataRoutes)
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(DataRoute));
-                    object deserializedObject = serializer.Deserialize(dataRouteNode.CreateReader());
-                    DataRoute dataRoute = deserializedObject as DataRoute;
+                    DataRoute dataRoute = (DataRoute)serializer.Deserialize(dataRouteNode.CreateReader());
 
                     if (dataRoute.RouteType == RouteType.final || dataRoutes.Count() == 1)
                     {

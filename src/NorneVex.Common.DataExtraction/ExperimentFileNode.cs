@@ -476,7 +476,6 @@ namespace NorneVex.Common.DataExtraction
             XElement decompressedSerializedObjectXml = XElement.Parse(decompressedSerilizedObject);
             serializedObjectNode.Add(decompressedSerializedObjectXml);
 
-            var typename = XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance");
             isInCompressedState = false;
         }
 
@@ -507,8 +506,6 @@ namespace NorneVex.Common.DataExtraction
             // replace the node content with the compressed content
             serializedObjectNode.Value = compressed;
 
-            var typename = XName.Get("String", "http://www.w3.org/2001/XMLSchema-instance");
-            
             isInCompressedState = true;
         }
 

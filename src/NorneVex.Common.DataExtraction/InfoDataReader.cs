@@ -30,8 +30,6 @@ namespace NorneVex.Common.DataExtraction
 
             public static InfoDataParameter CreateFromNode(XElement el)
             {
-                XName xmlTypeName = XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance");
-
                 var idp = new InfoDataParameter();
                 idp.Name = el.Name.ToString();
                 if (el.Attribute("Unit") != null)

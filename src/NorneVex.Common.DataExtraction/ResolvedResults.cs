@@ -61,10 +61,9 @@ namespace NorneVex.Common.DataExtraction
                 int pos = 0;
                 foreach (double val in Doubles.First())
                 {
-                    double val_d = val;
-                    if ((pos >= startPosition) && (val_d != DataExtraction.blankingValue))
+                    if ((pos >= startPosition) && (val != DataExtraction.blankingValue))
                     {
-                        doubles.Add(val_d);
+                        doubles.Add(val);
                     }
                     pos++;
                 }
@@ -95,10 +94,9 @@ namespace NorneVex.Common.DataExtraction
                 int pos = 0;
                 foreach (float val in Singles.First())
                 {
-                    float val_f = val;
-                    if ((pos >= startPosition) && (val_f != DataExtraction.blankingValue))
+                    if ((pos >= startPosition) && (val != DataExtraction.blankingValue))
                     {
-                        singles.Add(val_f);
+                        singles.Add(val);
                     }
                     pos++;
                 }

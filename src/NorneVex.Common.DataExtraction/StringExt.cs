@@ -45,8 +45,7 @@ namespace NorneVex.Common.DataExtraction
             if (DestEncoding == null)
                 DestEncoding = new ASCIIEncoding();
 
-            string sOut = DestEncoding.GetString(bytes, 0, len);
-            return sOut;
+            return DestEncoding.GetString(bytes, 0, len);
         }
 
 
