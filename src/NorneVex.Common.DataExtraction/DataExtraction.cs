@@ -158,11 +158,11 @@ namespace NorneVex.Common.DataExtraction
             if (trackInfoDatas.Count() > 0)
             {
 
-                XElement goniometerInfoNode = trackInfoDatas.FirstOrDefault(oie => oie.Attribute("LogicName").Value == "GM");
+                XElement goebelMirrorInfoNode = trackInfoDatas.FirstOrDefault(oie => oie.Attribute("LogicName").Value == "GM");
 
-                if (goniometerInfoNode != null)
+                if (goebelMirrorInfoNode != null)
                 {
-                    trackInfo.GoebelMirror = InfoDataReaderMountedOptics.InitFromNode(goniometerInfoNode);
+                    trackInfo.GoebelMirror = InfoDataReaderMountedOptics.InitFromNode(goebelMirrorInfoNode);
                 }
 
                 XElement sollerNode = trackInfoDatas.FirstOrDefault(oie => oie.Attribute("LogicName").Value == "Soller");
@@ -394,10 +394,10 @@ namespace NorneVex.Common.DataExtraction
         /// <returns>true if it contains temperature data. Otherwise false</returns>
         private bool IsTemperatureView(XElement rawDataViewElement)
         {
-            string category = LogicNameOfElement(rawDataViewElement);
-            if (category.StartsWith("NorneVex.Common.ExperimentV5.Experiment.Logic.NonAmbientTemperatureData") && !category.EndsWith("Humidity") ||
-                category.StartsWith("NorneVex.Common.ExperimentV5.Experiment.Logic.NonAmbientHumidityData") && category.EndsWith("Temperature") ||
-                category == "ActualTemperature")
+            string logicName = LogicNameOfElement(rawDataViewElement);
+            if (logicName.StartsWith("NorneVex.Common.ExperimentV5.Experiment.Logic.NonAmbientTemperatureData") && !logicName.EndsWith("Humidity") ||
+                logicName.StartsWith("NorneVex.Common.ExperimentV5.Experiment.Logic.NonAmbientHumidityData") && logicName.EndsWith("Temperature") ||
+                logicName == "ActualTemperature")
                 return true;
             return false;
         }
@@ -410,10 +410,10 @@ namespace NorneVex.Common.DataExtraction
         /// <returns>true if it contains humidity data. Otherwise false</returns>
         private bool IsHumidityView(XElement rawDataViewElement)
         {
-            string category = LogicNameOfElement(rawDataViewElement);
-            if (category.StartsWith("NorneVex.Common.ExperimentV5.Experiment.Logic.NonAmbientHumidityData") && !category.EndsWith("Temperature") ||
-                category.StartsWith("NorneVex.Common.ExperimentV5.Experiment.Logic.NonAmbientTemperatureData") && category.EndsWith("Humidity") ||
-                category == "ActualHumidity")
+            string logicName = LogicNameOfElement(rawDataViewElement);
+            if (logicName.StartsWith("NorneVex.Common.ExperimentV5.Experiment.Logic.NonAmbientHumidityData") && !logicName.EndsWith("Temperature") ||
+                logicName.StartsWith("NorneVex.Common.ExperimentV5.Experiment.Logic.NonAmbientTemperatureData") && logicName.EndsWith("Humidity") ||
+                logicName == "ActualHumidity")
                 return true;
             return false;
 
@@ -486,17 +486,17 @@ namespace NorneVex.Common.DataExtraction
             {
 
                 var externalPath = finalRouteElement.Attribute("ExternalPath");
-                var fileAcessRoot = string.Empty;
+                var fileAccessRoot = string.Empty;
 
                 if (externalPath != null)
                 {
-                    fileAcessRoot = externalPath.Value;
+                    fileAccessRoot = externalPath.Value;
                 }
 
-                if (!string.IsNullOrEmpty(fileAcessRoot))
+                if (!string.IsNullOrEmpty(fileAccessRoot))
                 {
-                    if (fileAcessRoot[0] == '\\')
-                        fileAcessRoot = fileAcessRoot.Substring(1);
+                    if (fileAccessRoot[0] == '\\')
+                        fileAccessRoot = fileAccessRoot.Substring(1);
                 }
                 var extLocations = finalRouteElement.Descendants("ExtLocations").Elements("string");
                 if (extLocations.Count() > 0)
@@ -505,7 +505,7 @@ namespace NorneVex.Common.DataExtraction
                     int i = 0;
                     foreach (var extLocNode in extLocations)
                     {
-                        finalRoute.ExtLocations[i] = Path.Combine(fileAcessRoot, extLocNode.Value);
+                        finalRoute.ExtLocations[i] = Path.Combine(fileAccessRoot, extLocNode.Value);
                         resultInfo.ExtLocations.Add(finalRoute.ExtLocations[i]);
                         i++;
                     }
@@ -548,12 +548,12 @@ namespace NorneVex.Common.DataExtraction
 
                             var fieldDefinitionNodes = vn.Descendants("FieldDefinitions");
                             int currentFieldStart = start;
-                            foreach (var fieldDefintionNode in fieldDefinitionNodes)
+                            foreach (var fieldDefinitionNode in fieldDefinitionNodes)
                             {
                                 List<double> xValues = RetrieveDoublesFromDatum(finalRoute, currentFieldStart, 1);
                                
                                 XAxisInformation ax = new XAxisInformation();
-                                ax.Name = fieldDefintionNode.Attribute("FieldName").Value;
+                                ax.Name = fieldDefinitionNode.Attribute("FieldName").Value;
                                 ax.XValues = xValues;
                                 xAxisInfos.Add(ax);
                                 currentFieldStart++;
@@ -612,12 +612,12 @@ namespace NorneVex.Common.DataExtraction
                                         //load instructions if no scanInfo is available
                                         InstructionsReader instructionReader = new InstructionsReader(instruction);
 
-                                        var id = instructionReader.CreateScanInfos();
+                                        var instructionScanInfos = instructionReader.CreateScanInfos();
 
                                         if (scanInfos == null)
-                                            scanInfos = id;
+                                            scanInfos = instructionScanInfos;
                                         else
-                                            scanInfos.AddRange(id);
+                                            scanInfos.AddRange(instructionScanInfos);
 
                                         if (scanInfos.Count > 0)
                                         {
@@ -837,9 +837,9 @@ namespace NorneVex.Common.DataExtraction
             IExperimentFileNode measureContainer = MeasurementNode;
             if (measureContainer == null)
                 return false;
-            XElement mediumNode = measureContainer.XmlNode.Name == "MeasurementContainer" ? measureContainer.XmlNode : measureContainer.XmlNode.Elements("MeasurementContainer").FirstOrDefault();
-            if (mediumNode != null)
-                return mediumNode.Elements("Description").Elements("SampleInfo").Elements(paramName).Any();
+            XElement measurementContainerNode = measureContainer.XmlNode.Name == "MeasurementContainer" ? measureContainer.XmlNode : measureContainer.XmlNode.Elements("MeasurementContainer").FirstOrDefault();
+            if (measurementContainerNode != null)
+                return measurementContainerNode.Elements("Description").Elements("SampleInfo").Elements(paramName).Any();
             return measureContainer.XmlNode.Elements("SerializedObject").Elements("MeasurementContainer").Elements("Description").Elements("SampleInfo").Elements(paramName).Any();
         }
 
@@ -849,16 +849,16 @@ namespace NorneVex.Common.DataExtraction
             if (measureContainer == null)
                 return null;
 
-            XElement mediumNode = MeasurementNode.XmlNode.Name == "MeasurementContainer" ? MeasurementNode.XmlNode : null;
-            if (mediumNode != null)
+            XElement measurementContainerNode = MeasurementNode.XmlNode.Name == "MeasurementContainer" ? MeasurementNode.XmlNode : null;
+            if (measurementContainerNode != null)
             {
-                return mediumNode.Elements("Description").Elements("SampleInfo").Elements(paramName).First().Attribute("Value").Value;
+                return measurementContainerNode.Elements("Description").Elements("SampleInfo").Elements(paramName).First().Attribute("Value").Value;
             }
 
-            mediumNode = MeasurementNode.XmlNode.Elements("MeasurementContainer").Count() > 0 ? MeasurementNode.XmlNode.Elements("MeasurementContainer").First() : null;
-            if (mediumNode != null)
+            measurementContainerNode = MeasurementNode.XmlNode.Elements("MeasurementContainer").Count() > 0 ? MeasurementNode.XmlNode.Elements("MeasurementContainer").First() : null;
+            if (measurementContainerNode != null)
             {
-                return mediumNode.Elements("Description").Elements("SampleInfo").Elements(paramName).First().Attribute("Value").Value;
+                return measurementContainerNode.Elements("Description").Elements("SampleInfo").Elements(paramName).First().Attribute("Value").Value;
             }
 
 
@@ -899,10 +899,10 @@ namespace NorneVex.Common.DataExtraction
             if (measureContainer == null)
                 return null;
 
-            XElement mediumNode = MeasurementNode.XmlNode.Name == "MeasurementContainer" ? MeasurementNode.XmlNode : null;
-            if (mediumNode != null)
+            XElement measurementContainerNode = MeasurementNode.XmlNode.Name == "MeasurementContainer" ? MeasurementNode.XmlNode : null;
+            if (measurementContainerNode != null)
             {
-                return mediumNode.Elements("KeyValueData").Elements("XmlFieldConnections").Elements("FieldRestrictionConnection").Where(c => (string)c.Attribute("FieldName") == paramName).Select(c => (string)c.Attribute("Value")).FirstOrDefault();
+                return measurementContainerNode.Elements("KeyValueData").Elements("XmlFieldConnections").Elements("FieldRestrictionConnection").Where(c => (string)c.Attribute("FieldName") == paramName).Select(c => (string)c.Attribute("Value")).FirstOrDefault();
             }
 
             return null;

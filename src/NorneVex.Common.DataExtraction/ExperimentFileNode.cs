@@ -19,11 +19,11 @@ namespace NorneVex.Common.DataExtraction
         /// </summary>
         /// <param name="identifier">The node identifier.</param>
         /// <param name="nodeType">The probable node type?</param>
-        internal static ExperimentFileNode CreateXmlTextNode(string identifier, XElement xmlString, NodeTypes nodeType)
+        internal static ExperimentFileNode CreateXmlTextNode(string identifier, XElement xmlElement, NodeTypes nodeType)
         {
             ExperimentFileNode node = new ExperimentFileNode();
             node.Name = identifier;
-            node.XmlNode = xmlString;
+            node.XmlNode = xmlElement;
             node.isSerialized = true;
             node.NodeType = nodeType;
             node.Children = new List<IExperimentFileNode>();
@@ -467,13 +467,13 @@ namespace NorneVex.Common.DataExtraction
 
             // take the base64 and decompress
             string serializedObjectNodeValue = serializedObjectNode.Value;
-            string decompressedSerilizedObject = Compression.DecompressStringFromBase64(serializedObjectNodeValue);
+            string decompressedSerializedObject = Compression.DecompressStringFromBase64(serializedObjectNodeValue);
 
             // remove the compressed stuff
             serializedObjectNode.Value = String.Empty;
 
             // insert the uncompressed content
-            XElement decompressedSerializedObjectXml = XElement.Parse(decompressedSerilizedObject);
+            XElement decompressedSerializedObjectXml = XElement.Parse(decompressedSerializedObject);
             serializedObjectNode.Add(decompressedSerializedObjectXml);
 
             isInCompressedState = false;
@@ -584,10 +584,10 @@ namespace NorneVex.Common.DataExtraction
                 try
                 {
                     // default
-                    var assemblyElemetn = AssemblyElementNode;
-                    if (assemblyElemetn != null)
+                    var assemblyElement = AssemblyElementNode;
+                    if (assemblyElement != null)
                     {
-                        return assemblyElemetn.Element("RequiredType");
+                        return assemblyElement.Element("RequiredType");
                     }
 
                     // try legacy support

@@ -144,11 +144,11 @@ namespace NorneVex.Common.DataExtraction
         {
             this.Parent = parent;
 
-            var params1 = new List<InfoDataParameter>();
-            var params2 = new List<InfoDataReader>();
+            var parameters = new List<InfoDataParameter>();
+            var subReaders = new List<InfoDataReader>();
 
-            this.SubReaders = params2;
-            this.Children = params1;
+            this.SubReaders = subReaders;
+            this.Children = parameters;
             this.LogicName = parent.Attribute("LogicName").Value;
             this.VisibleName = parent.Attribute("VisibleName").Value;
 
@@ -156,11 +156,11 @@ namespace NorneVex.Common.DataExtraction
             {
                 if (InfoDataReader.CanInit(n))
                 {
-                    params2.Add(InitFromNode(n));
+                    subReaders.Add(InitFromNode(n));
                 }
                 else
                 {
-                    params1.Add(InfoDataReader.InfoDataParameter.CreateFromNode(n));
+                    parameters.Add(InfoDataReader.InfoDataParameter.CreateFromNode(n));
                 }
             }
         }

@@ -24,10 +24,10 @@ namespace NorneVex.Common.DataExtraction
 
         public void Import(IEnumerable<string> numberstrings)
         {
-            char[] seperators = { ',' };
+            char[] separators = { ',' };
             foreach (string numberLine in numberstrings)
             {
-                var numbers = numberLine.Split(seperators);
+                var numbers = numberLine.Split(separators);
                 if (Singles != null)
                 {
                     float[] values = new float[numbers.Length];
