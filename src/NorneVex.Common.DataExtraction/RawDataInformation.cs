@@ -41,8 +41,8 @@ namespace NorneVex.Common.DataExtraction
     /// <value>The Scan infos.</value>
     public IEnumerable<ScanInfo> ScanInfos { get; private set; }
 
-    /// <summary>Gets or sets the Ext _ locations.</summary>
-    /// <value>The _ ext _ locations.</value>
+    /// <summary>Gets or sets the external locations.</summary>
+    /// <value>The paths of the external files.</value>
     public List<string> ExtLocations { get; set; }
 
     /// <summary>Gets or sets the rawdatanode.</summary>
@@ -89,7 +89,7 @@ namespace NorneVex.Common.DataExtraction
     public TrackInfo SecondaryTrack { get; set; }
 
     /// <summary>Gets the InfoDataReader, containing the detector slit.</summary>
-    /// <value>The detector slit664 optic info.</value>
+    /// <value>The detector slit optic info.</value>
     public InfoDataReader DetectorSlitOpticInfoData { get; internal set; }
 
     /// <summary>Gets the average temperature.</summary>
