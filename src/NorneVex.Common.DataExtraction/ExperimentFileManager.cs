@@ -144,7 +144,7 @@ namespace NorneVex.Common.DataExtraction
 
             var containers = GetContainersFromNames(AcceptedContainerNames);
 
-            foreach(var node in containers.Cast<ExperimentFileNode>())
+            foreach(var node in containers)
             {
                 if (node.IsCompressed)
                     node.Pack();
@@ -227,7 +227,7 @@ namespace NorneVex.Common.DataExtraction
         {
             var containerNodes = GetContainersFromNames(AcceptedContainerNames);
 
-            foreach (var node in containerNodes.Cast<ExperimentFileNode>())
+            foreach (var node in containerNodes)
             {
                 if (node.IsCompressed)
                     node.Unpack();

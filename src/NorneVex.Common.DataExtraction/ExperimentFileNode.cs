@@ -314,7 +314,7 @@ namespace NorneVex.Common.DataExtraction
 
             if ((this.NodeType & NodeTypes.Container) == NodeTypes.Container)
             {
-                foreach (ExperimentFileNode node in this.Children)
+                foreach (IExperimentFileNode node in this.Children)
                 {
                     nodes.AddRange(node.GetSpecificContainers(criteria));
                 }
@@ -441,7 +441,7 @@ namespace NorneVex.Common.DataExtraction
             if (!String.IsNullOrEmpty(typestring) && serializedObjectInitializerNode != null)
             {
                 XmlReader reader = serializedObjectInitializerNode.CreateReader();
-                XmlSerializer xms = new System.Xml.Serialization.XmlSerializer(type);
+                XmlSerializer xms = new XmlSerializer(type);
                 DecodedObject = xms.Deserialize(reader);
                 this.isSerialized = false;
             }
