@@ -49,7 +49,7 @@ namespace NorneVex.Common.DataExtraction
                 var buffer = new byte[512];
                 while (true)
                 {
-                    var bytesRead = zipStream.Read(buffer, 0, 512);
+                    var bytesRead = zipStream.Read(buffer, 0, buffer.Length);
                     if (bytesRead == 0)
                         break;
                     outStream.Write(buffer, 0, bytesRead);

@@ -138,8 +138,8 @@ namespace NorneVex.Common.DataExtraction
 
             if (pos > 0)
             {
-                var result = new byte[data.Length - 3];
-                Buffer.BlockCopy(data, 3, result, 0, data.Length - 3);
+                var result = new byte[data.Length - pos];
+                Buffer.BlockCopy(data, pos, result, 0, data.Length - pos);
                 return result;
             }
 
