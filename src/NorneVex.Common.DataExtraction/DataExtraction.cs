@@ -268,79 +268,75 @@ namespace NorneVex.Common.DataExtraction
 
                 }
             }
+
+            var tubeInfo = from tfd in fixedInformationNode.Elements("Goniometer").Descendants("InfoData") where tfd.Attribute(XmlTypeName).Value == "TubeInfoData" select tfd;
+            if (tubeInfo.Count() > 0)
             {
+                rawDataInfo.TubeInfo = TubeInfo.CreateFromNode(tubeInfo.First());
 
-                var tubeInfo = from tfd in fixedInformationNode.Elements("Goniometer").Descendants("InfoData") where tfd.Attribute(XmlTypeName).Value == "TubeInfoData" select tfd;
-                if (tubeInfo.Count() > 0)
+                var gendataInfoNode = from gdi in fixedInformationNode.Elements("Goniometer").Descendants("InfoData") where gdi.Attribute(XmlTypeName).Value == "GeneratorInfoData" select gdi;
+                if (gendataInfoNode.Count() > 0)
                 {
-                    rawDataInfo.TubeInfo = TubeInfo.CreateFromNode(tubeInfo.First());
+                    rawDataInfo.GeneratorInfo = GeneratorInfo.CreateFromNode(gendataInfoNode.First());
+                }
+            }
+            else
+            {
+                //try old structure of file
+                //there the tube is not within InfoData
+                var tubeNodes = fixedInformationNode.Elements("Goniometer").Descendants("Tube");
+                if (tubeNodes.Count() == 0)
+                    tubeNodes = fixedInformationNode.Elements("Instrument").Descendants("Tube");
 
-                    var gendataInfoNode = from gdi in fixedInformationNode.Elements("Goniometer").Descendants("InfoData") where gdi.Attribute(XmlTypeName).Value == "GeneratorInfoData" select gdi;
-                    if (gendataInfoNode.Count() > 0)
+                if (tubeNodes.Count() > 0)
+                {
+                    var tubeInfoNode = tubeNodes.First();
+                    rawDataInfo.TubeInfo = TubeInfo.CreateFromNode(tubeInfoNode);
+                    var genDataNodes = tubeInfoNode.Elements("Generator");
+                    if (genDataNodes.Count() > 0)
                     {
-                        rawDataInfo.GeneratorInfo = GeneratorInfo.CreateFromNode(gendataInfoNode.First());
+                        rawDataInfo.GeneratorInfo = GeneratorInfo.CreateFromNode(genDataNodes.First());
                     }
                 }
-                else
-                {
-                    //try old structure of file
-                    //there the tube is not within InfoData
-                    var tubeNodes = fixedInformationNode.Elements("Goniometer").Descendants("Tube");
-                    if (tubeNodes.Count() == 0)
-                        tubeNodes = fixedInformationNode.Elements("Instrument").Descendants("Tube");
-
-                    if (tubeNodes.Count() > 0)
-                    {
-                        var tubeInfoNode = tubeNodes.First();
-                        rawDataInfo.TubeInfo = TubeInfo.CreateFromNode(tubeInfoNode);
-                        var genDataNodes = tubeInfoNode.Elements("Generator");
-                        if (genDataNodes.Count() > 0)
-                        {
-                            rawDataInfo.GeneratorInfo = GeneratorInfo.CreateFromNode(genDataNodes.First());
-                        }
-                    }
-                }
-
-
-
-
-
-
-                var goniometerNode = fixedInformationNode.Element("Goniometer");
-                if (goniometerNode == null)
-                    goniometerNode = fixedInformationNode.Element("Instrument");
-
-
-
-
-
-                var detectorSlitOpticInfoData = from dso in fixedInformationNode.Elements("Goniometer").Descendants("InfoData") where dso.Attribute(XmlTypeName).Value == "DetectorSlitOpticInfoData" select dso;
-                if (detectorSlitOpticInfoData.Count() == 0)
-                {
-                    detectorSlitOpticInfoData = from tfd in fixedInformationNode.Elements("Instrument").Descendants("InfoData") where tfd.Attribute(XmlTypeName).Value == "DetectorSlitOpticInfoData" select tfd;
-
-                }
-                if (detectorSlitOpticInfoData.Count() > 0)
-                {
-                    rawDataInfo.DetectorSlitOpticInfoData = InfoDataReader.InitFromNode(detectorSlitOpticInfoData.First());
-                }
-
-                if (goniometerNode != null)
-                {
-                    var primaryNode = goniometerNode.Element("PrimaryTracks");
-                    if (primaryNode != null)
-                    {
-                        rawDataInfo.PrimaryTrack = CreateTrackInfo(primaryNode);
-                    }
-                    var secondaryNode = goniometerNode.Element("SecondaryTracks");
-                    if (secondaryNode != null)
-                    {
-                        rawDataInfo.SecondaryTrack = CreateTrackInfo(secondaryNode);
-                    }
-                }
-
             }
 
+
+
+
+
+
+            var goniometerNode = fixedInformationNode.Element("Goniometer");
+            if (goniometerNode == null)
+                goniometerNode = fixedInformationNode.Element("Instrument");
+
+
+
+
+
+            var detectorSlitOpticInfoData = from dso in fixedInformationNode.Elements("Goniometer").Descendants("InfoData") where dso.Attribute(XmlTypeName).Value == "DetectorSlitOpticInfoData" select dso;
+            if (detectorSlitOpticInfoData.Count() == 0)
+            {
+                detectorSlitOpticInfoData = from tfd in fixedInformationNode.Elements("Instrument").Descendants("InfoData") where tfd.Attribute(XmlTypeName).Value == "DetectorSlitOpticInfoData" select tfd;
+
+            }
+            if (detectorSlitOpticInfoData.Count() > 0)
+            {
+                rawDataInfo.DetectorSlitOpticInfoData = InfoDataReader.InitFromNode(detectorSlitOpticInfoData.First());
+            }
+
+            if (goniometerNode != null)
+            {
+                var primaryNode = goniometerNode.Element("PrimaryTracks");
+                if (primaryNode != null)
+                {
+                    rawDataInfo.PrimaryTrack = CreateTrackInfo(primaryNode);
+                }
+                var secondaryNode = goniometerNode.Element("SecondaryTracks");
+                if (secondaryNode != null)
+                {
+                    rawDataInfo.SecondaryTrack = CreateTrackInfo(secondaryNode);
+                }
+            }
 
         }
 
@@ -588,56 +584,54 @@ namespace NorneVex.Common.DataExtraction
                         {
                             if (IsApplicableScanView(rawDataView))
                             {
+                                int start = Convert.ToInt32(rawDataView.Attribute("Start").Value);
+                                int length = Convert.ToInt32(rawDataView.Attribute("Length").Value);
+                                string logicName = LogicNameOfElement(rawDataView);
+                                string parentName = LogicNameOfParent(rawDataView);
+
+                                if (!string.IsNullOrEmpty(parentName))
                                 {
-                                    int start = Convert.ToInt32(rawDataView.Attribute("Start").Value);
-                                    int length = Convert.ToInt32(rawDataView.Attribute("Length").Value);
-                                    string logicName = LogicNameOfElement(rawDataView);
-                                    string parentName = LogicNameOfParent(rawDataView);
-
-                                    if (!string.IsNullOrEmpty(parentName))
-                                    {
-                                        int pos = parentName.LastIndexOf('#');
-                                        if (pos != -1)
-                                            parentName = parentName.Substring(pos + 1);
-                                    }
+                                    int pos = parentName.LastIndexOf('#');
+                                    if (pos != -1)
+                                        parentName = parentName.Substring(pos + 1);
+                                }
 
 
-                                    ScanInfo info = ScanInfoFromRawData(finalRoute, start, length);
+                                ScanInfo info = ScanInfoFromRawData(finalRoute, start, length);
 
-                                    if (info == null)
-                                    {
-                                        var instructions = ExperimentFileManager.GetInstructionContainer();
+                                if (info == null)
+                                {
+                                    var instructions = ExperimentFileManager.GetInstructionContainer();
 
-                                        IExperimentFileNode instruction = (instructions.Count() <= i) ? instructions.First() : instructions.ElementAt(i);
-                                        //load instructions if no scanInfo is available
-                                        InstructionsReader instructionReader = new InstructionsReader(instruction);
+                                    IExperimentFileNode instruction = (instructions.Count() <= i) ? instructions.First() : instructions.ElementAt(i);
+                                    //load instructions if no scanInfo is available
+                                    InstructionsReader instructionReader = new InstructionsReader(instruction);
 
-                                        var instructionScanInfos = instructionReader.CreateScanInfos();
+                                    var instructionScanInfos = instructionReader.CreateScanInfos();
 
-                                        if (scanInfos == null)
-                                            scanInfos = instructionScanInfos;
-                                        else
-                                            scanInfos.AddRange(instructionScanInfos);
-
-                                        if (scanInfos.Count > 0)
-                                        {
-                                            info = scanInfos.Last();
-                                            ApplyRawDataToScanInfo(finalRoute, info, start, length);
-                                        }
-                                    }
+                                    if (scanInfos == null)
+                                        scanInfos = instructionScanInfos;
                                     else
-                                    {
-                                        info.Name = logicName;
-                                        info.DetectorInfo = resultInfo.DetectorInfo == null ? null : resultInfo.DetectorInfo.Detectors.FirstOrDefault(det => det.LogicName == parentName);
-                                        scanInfos.Add(info);
-                                    }
+                                        scanInfos.AddRange(instructionScanInfos);
 
-                                    if (info != null)
+                                    if (scanInfos.Count > 0)
                                     {
-                                        info.XAxisInfo.AddRange(xAxisInfos);
-                                        info.TimeValues = times;
-                                        info.CheckAxisInfo();
+                                        info = scanInfos.Last();
+                                        ApplyRawDataToScanInfo(finalRoute, info, start, length);
                                     }
+                                }
+                                else
+                                {
+                                    info.Name = logicName;
+                                    info.DetectorInfo = resultInfo.DetectorInfo == null ? null : resultInfo.DetectorInfo.Detectors.FirstOrDefault(det => det.LogicName == parentName);
+                                    scanInfos.Add(info);
+                                }
+
+                                if (info != null)
+                                {
+                                    info.XAxisInfo.AddRange(xAxisInfos);
+                                    info.TimeValues = times;
+                                    info.CheckAxisInfo();
                                 }
                             }
                             else
