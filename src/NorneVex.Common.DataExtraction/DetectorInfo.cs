@@ -31,12 +31,10 @@ namespace NorneVex.Common.DataExtraction
       List<InfoDataReader> detectors = new List<InfoDataReader>();
       this.Detectors = detectors;
       IEnumerable<XElement> detectorElements = el.Elements("InfoData");
-      InfoDataReader detectorInfo;
-        foreach (XElement element in detectorElements)
-        {
-          detectorInfo = InfoDataReader.InitFromNode(element);
-          detectors.Add(detectorInfo);
-        }
+      foreach (XElement element in detectorElements)
+      {
+        detectors.Add(InfoDataReader.InitFromNode(element));
       }
     }
   }
+}

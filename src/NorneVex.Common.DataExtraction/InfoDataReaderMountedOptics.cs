@@ -24,7 +24,7 @@ namespace NorneVex.Common.DataExtraction
         InfoDataReader.InfoDataParameter parameter = this.Parameter("AbsolutePosition");
         if (parameter != null)
         {
-            return parameter.ValueAsDouble;
+          return parameter.ValueAsDouble;
         }
         return 0;
       }
@@ -40,7 +40,7 @@ namespace NorneVex.Common.DataExtraction
         InfoDataReader.InfoDataParameter parameter = this.Parameter("RelativePosition");
         if (parameter != null)
         {
-            value = parameter.ValueAsDouble;
+          value = parameter.ValueAsDouble;
         }
 
         return value;
