@@ -843,13 +843,13 @@ namespace NorneVex.Common.DataExtraction
             if (measureContainer == null)
                 return null;
 
-            XElement measurementContainerNode = MeasurementNode.XmlNode.Name == "MeasurementContainer" ? MeasurementNode.XmlNode : null;
+            XElement measurementContainerNode = measureContainer.XmlNode.Name == "MeasurementContainer" ? measureContainer.XmlNode : null;
             if (measurementContainerNode != null)
             {
                 return measurementContainerNode.Elements("Description").Elements("SampleInfo").Elements(paramName).First().Attribute("Value").Value;
             }
 
-            measurementContainerNode = MeasurementNode.XmlNode.Elements("MeasurementContainer").Count() > 0 ? MeasurementNode.XmlNode.Elements("MeasurementContainer").First() : null;
+            measurementContainerNode = measureContainer.XmlNode.Elements("MeasurementContainer").Count() > 0 ? measureContainer.XmlNode.Elements("MeasurementContainer").First() : null;
             if (measurementContainerNode != null)
             {
                 return measurementContainerNode.Elements("Description").Elements("SampleInfo").Elements(paramName).First().Attribute("Value").Value;
@@ -893,7 +893,7 @@ namespace NorneVex.Common.DataExtraction
             if (measureContainer == null)
                 return null;
 
-            XElement measurementContainerNode = MeasurementNode.XmlNode.Name == "MeasurementContainer" ? MeasurementNode.XmlNode : null;
+            XElement measurementContainerNode = measureContainer.XmlNode.Name == "MeasurementContainer" ? measureContainer.XmlNode : null;
             if (measurementContainerNode != null)
             {
                 return measurementContainerNode.Elements("KeyValueData").Elements("XmlFieldConnections").Elements("FieldRestrictionConnection").Where(c => (string)c.Attribute("FieldName") == paramName).Select(c => (string)c.Attribute("Value")).FirstOrDefault();

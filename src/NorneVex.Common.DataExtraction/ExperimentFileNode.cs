@@ -389,7 +389,7 @@ namespace NorneVex.Common.DataExtraction
                 var namenode = AssemblyNameNode;
                 if (namenode != null)
                 {
-                    assemblyDescription = AssemblyNameNode.Value;
+                    assemblyDescription = namenode.Value;
                 }
             }
 
