@@ -337,10 +337,9 @@ namespace NorneVex.Common.DataExtraction
                 
             }
             
-                var xmlReader = XmlReader.Create(stream);
-                var xmlInst = XElement.Load(xmlReader);
-                InitializeStructure(xmlInst);
-            
+            var xmlReader = XmlReader.Create(stream);
+            var xmlInst = XElement.Load(xmlReader);
+            InitializeStructure(xmlInst);
         }
 
 
