@@ -881,9 +881,6 @@ namespace NorneVex.Common.DataExtraction
 
         public bool HasMeasurementDescriptionParam(string paramName)
         {
-            IExperimentFileNode measureContainer = MeasurementNode;
-            if (measureContainer == null)
-                return false;
             return GetMeasurementDescriptionParam(paramName) != null;
         }
 
