@@ -844,13 +844,13 @@ namespace NorneVex.Common.DataExtraction
                 return null;
 
             XElement measurementContainerNode = measureContainer.XmlNode.Name == "MeasurementContainer" ? measureContainer.XmlNode : null;
-            if (measurementContainerNode != null)
+            if (measurementContainerNode != null && measurementContainerNode.Elements("Description").Elements("SampleInfo").Elements(paramName).Any())
             {
                 return measurementContainerNode.Elements("Description").Elements("SampleInfo").Elements(paramName).First().Attribute("Value").Value;
             }
 
             measurementContainerNode = measureContainer.XmlNode.Elements("MeasurementContainer").Count() > 0 ? measureContainer.XmlNode.Elements("MeasurementContainer").First() : null;
-            if (measurementContainerNode != null)
+            if (measurementContainerNode != null && measurementContainerNode.Elements("Description").Elements("SampleInfo").Elements(paramName).Any())
             {
                 return measurementContainerNode.Elements("Description").Elements("SampleInfo").Elements(paramName).First().Attribute("Value").Value;
             }

@@ -90,6 +90,7 @@ namespace NorneVex.Common.DataExtraction
             else
             {
                 masterNode = null;
+                IsLoadedSuccessfully = false;
             }
         }
 
@@ -139,6 +140,8 @@ namespace NorneVex.Common.DataExtraction
         }
         public void Save(string filename)
         {
+            if (UseZip)
+                throw new NotSupportedException();
             if (masterNode == null)
                 return;
 
@@ -187,6 +190,8 @@ namespace NorneVex.Common.DataExtraction
             if (zippedManager != null)
                 return zippedManager.GetContainersFromName(searchName);
 
+            if (masterNode == null)
+                return new List<IExperimentFileNode>();
             return masterNode.GetSpecificContainers(node => (searchName == node.Name));
         }
 
@@ -195,6 +200,8 @@ namespace NorneVex.Common.DataExtraction
             if (zippedManager != null)
                 return zippedManager.GetContainersFromNames(searchNames);
 
+            if (masterNode == null)
+                return new List<IExperimentFileNode>();
             return masterNode.GetSpecificContainers(node => (searchNames.Contains(node.Name)));
         }
 
@@ -203,6 +210,8 @@ namespace NorneVex.Common.DataExtraction
             if (zippedManager != null)
                 return zippedManager.GetContainersFromType(searchType);
 
+            if (masterNode == null)
+                return new List<IExperimentFileNode>();
             return masterNode.GetSpecificContainers(node => (searchType == node.TypeIdentifier));
         }
 
@@ -211,6 +220,8 @@ namespace NorneVex.Common.DataExtraction
             if (zippedManager != null)
                 return zippedManager.GetSpecificContainers(criteria);
 
+            if (masterNode == null)
+                return new List<IExperimentFileNode>();
             return masterNode.GetSpecificContainers(criteria);
         }
 
@@ -219,7 +230,10 @@ namespace NorneVex.Common.DataExtraction
             if (masterNode == null)
                 return;
 
-            masterNode.Children.Last().XmlNode.AddAfterSelf(fileNode.XmlNode);
+            if (masterNode.Children.Count == 0)
+                masterNode.XmlNode.Add(fileNode.XmlNode);
+            else
+                masterNode.Children.Last().XmlNode.AddAfterSelf(fileNode.XmlNode);
             masterNode.Children.Add(fileNode);
         }
         
@@ -337,6 +351,7 @@ namespace NorneVex.Common.DataExtraction
                 
             }
             
+            zippedManager = null;
             var xmlReader = XmlReader.Create(stream);
             var xmlInst = XElement.Load(xmlReader);
             InitializeStructure(xmlInst);

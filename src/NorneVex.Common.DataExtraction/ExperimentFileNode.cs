@@ -209,6 +209,10 @@ namespace NorneVex.Common.DataExtraction
         {
             get
             {
+                if (XmlNode == null)
+                {
+                    return null;
+                }
                 XElement element = this.XmlNode.Element("SerializedObject");
                 if (element == null)
                 {
@@ -233,7 +237,7 @@ namespace NorneVex.Common.DataExtraction
                 if (stateAttribute != null)
                 {
                     String attval = stateAttribute.Value.ToString();
-                    if (attval.ToUpper() == "XSD:STRING")
+                    if (attval.ToUpperInvariant() == "XSD:STRING")
                     {
                         isCompressed = true;
                     }
@@ -264,7 +268,7 @@ namespace NorneVex.Common.DataExtraction
                 nodes.Add(this);
             }
 
-            if (this.NodeType == NodeTypes.Container)
+            if ((this.NodeType & NodeTypes.Container) == NodeTypes.Container)
             {
                 foreach (ExperimentFileNode node in this.Children)
                 {
@@ -569,6 +573,10 @@ namespace NorneVex.Common.DataExtraction
         {
             get
             {
+                if (XmlNode == null)
+                {
+                    return null;
+                }
                 return XmlNode.Element("AssemblyDescription");
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -212,6 +213,20 @@ namespace NorneVex.Common.DataExtraction.Tests
             DataExtraction zipped = DataExtraction.ExtractDataFromFile(Sample(Zipped));
             Assert.True(zipped.CanGetSampleName);
             Assert.Equal("Quartz standard", zipped.SampleName);
+            Assert.Equal(string.Empty, zipped.GetSampleInfoParam("Operator"));
+
+            // with no Representation the packed state is read from xsi:type, in a Turkish culture too
+            string unknown = WriteFile(File.ReadAllText(Sample(Plain)).Replace("<Representation>Base64</Representation>", ""));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+            try
+            {
+                Assert.Equal("Quartz standard", DataExtraction.ExtractDataFromFile(unknown).SampleName);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -261,6 +276,13 @@ namespace NorneVex.Common.DataExtraction.Tests
             Assert.Equal(Type + "InstructionContainer", manager.GetInstructionContainer().Single().TypeIdentifier);
             IExperimentFileNode rawData = manager.RawDataNotesFromDataNode(manager.GetDataContainer().Single()).Single();
             Assert.Equal("RawData", rawData.XmlNode.Name.LocalName);
+
+            // after a zipped stream, the same manager reads a plain stream as plain
+            using (Stream stream = File.OpenRead(Sample(Zipped)))
+                manager.LoadStructureFromStream(stream);
+            using (Stream stream = File.OpenRead(Sample(Plain)))
+                manager.LoadStructureFromStream(stream);
+            Assert.Equal(3, manager.GetContainersFromName("Containers").Count());
         }
 
         [Fact]
@@ -308,6 +330,10 @@ namespace NorneVex.Common.DataExtraction.Tests
             DataExtraction extraction = DataExtraction.ExtractDataFromFile(saved);
             Assert.Equal(new double[] { 120, 135, 150 }, SingleScan(extraction).Values);
             Assert.Equal("Quartz standard", extraction.SampleName);
+
+            IExperimentFileManager zipped = DataExtraction.CreateNewExperimentFileManager();
+            zipped.LoadStructureFromFile(Sample(Zipped));
+            Assert.Throws<NotSupportedException>(() => zipped.Save(saved));
         }
 
         [Fact]
@@ -335,10 +361,17 @@ namespace NorneVex.Common.DataExtraction.Tests
         {
             IExperimentFileManager manager = DataExtraction.CreateNewExperimentFileManager();
 
-            manager.LoadStructureFromFile(WriteFile("<Settings><CreatingVersion>3.1.8.0</CreatingVersion></Settings>"));
+            string path = WriteFile("<Settings><CreatingVersion>3.1.8.0</CreatingVersion></Settings>");
+            manager.LoadStructureFromFile(path);
 
             Assert.False(manager.IsLoadedSuccessfully);
             Assert.Null(manager.MasterNode);
+            // it holds no containers, also in a manager that loaded a file before
+            manager.LoadStructureFromFile(Sample(Plain));
+            manager.LoadFileCompletely(path);
+            Assert.False(manager.IsLoadedSuccessfully);
+            Assert.Empty(manager.GetDataContainer());
+            Assert.Empty(DataExtraction.ExtractDataFromFile(path).RetrieveScanInformation());
         }
 
         [Fact]
