@@ -190,9 +190,7 @@ namespace NorneVex.Common.DataExtraction
             if (zippedManager != null)
                 return zippedManager.GetContainersFromName(searchName);
 
-            if (masterNode == null)
-                return new List<IExperimentFileNode>();
-            return masterNode.GetSpecificContainers(node => (searchName == node.Name));
+            return GetSpecificContainers(node => (searchName == node.Name));
         }
 
         public IEnumerable<IExperimentFileNode> GetContainersFromNames(IEnumerable<string> searchNames)
@@ -200,9 +198,7 @@ namespace NorneVex.Common.DataExtraction
             if (zippedManager != null)
                 return zippedManager.GetContainersFromNames(searchNames);
 
-            if (masterNode == null)
-                return new List<IExperimentFileNode>();
-            return masterNode.GetSpecificContainers(node => (searchNames.Contains(node.Name)));
+            return GetSpecificContainers(node => (searchNames.Contains(node.Name)));
         }
 
         public IEnumerable<IExperimentFileNode> GetContainersFromType(string searchType)
@@ -210,9 +206,7 @@ namespace NorneVex.Common.DataExtraction
             if (zippedManager != null)
                 return zippedManager.GetContainersFromType(searchType);
 
-            if (masterNode == null)
-                return new List<IExperimentFileNode>();
-            return masterNode.GetSpecificContainers(node => (searchType == node.TypeIdentifier));
+            return GetSpecificContainers(node => (searchType == node.TypeIdentifier));
         }
 
         public IEnumerable<IExperimentFileNode> GetSpecificContainers(Predicate<IExperimentFileNode> criteria)
